@@ -78,7 +78,7 @@ public class KeychainItemDecrypter
 	}
 
 	/// <summary>
-	/// A final byte of 16 or more is taken as no padding and the array is returned whole; an empty
+	/// A final byte above 16 is taken as no padding and the array is returned whole; an empty
 	/// array throws.
 	/// </summary>
 	internal static byte[] StripPadding(byte[] decrypted)
@@ -87,7 +87,7 @@ public class KeychainItemDecrypter
 		// padding added. Padding length will never be longer than
 		// block size, ie. 16 bytes. 
 		int paddingByte = decrypted[decrypted.Length - 1];
-		if (paddingByte >= 16)
+		if (paddingByte > 16)
 		{
 			return decrypted;
 		}
@@ -101,10 +101,10 @@ public class KeychainItemDecrypter
 			aes.Key = ki.Key;
 			aes.IV = ki.Iv;
 			aes.Mode = CipherMode.CBC;
+			aes.Padding = PaddingMode.None;
 			using (ICryptoTransform decryptor = aes.CreateDecryptor(aes.Key, aes.IV))
 			{
-				// Padding is stripped by StripPadding after the transform, so the result passes
-				// through it.
+				// The transform leaves the padding in place; StripPadding is the one place that removes it.
 				return StripPadding(decryptor.TransformFinalBlock(encryptedData, 0, encryptedData.Length));
 			}
 		}
