@@ -1,0 +1,7 @@
+namespace PsrApi.Internals.InternalObjects
+{
+    internal enum PendingDataRightTaskType
+    {
+        EncryptRightKey
+    }
+}
