@@ -34,6 +34,13 @@ namespace Interop.ULTRAVNCAXLib
         int Initialize([In()] [MarshalAs(UnmanagedType.BStr)] string cmdText);
     }
     
+    [Guid("02ec92a0-6f22-4af0-8c60-d30b8d8c1109")]
+    [CoClass(typeof(UltraVncAxObjClass))]
+    [ComImport()]
+    public interface UltraVncAxObj : IUltraVncAxObj, _IUltraVncAxObjEvents_Event
+    {
+    }
+    
     [Guid("3b6d183b-f70d-43eb-a88d-21642d6f75a7")]
     [ComSourceInterfaces("Interop.ULTRAVNCAXLib._IUltraVncAxObjEvents\0\0")]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
@@ -57,6 +64,10 @@ namespace Interop.ULTRAVNCAXLib
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(11)]
         public virtual extern int Initialize([In()] [MarshalAs(UnmanagedType.BStr)] string cmdText);
+        
+        public virtual extern event _IUltraVncAxObjEvents_OnConnectedEventHandler OnConnected;
+        
+        public virtual extern event _IUltraVncAxObjEvents_OnDisconnectedEventHandler OnDisconnected;
     }
     
     [Guid("5a54bc6c-6386-41d1-a7d0-694e10d84dd8")]
@@ -78,6 +89,17 @@ namespace Interop.ULTRAVNCAXLib
     
     [ComVisible(false)]
     public delegate void _IUltraVncAxObjEvents_OnDisconnectedEventHandler([MarshalAs(UnmanagedType.BStr)] string reason);
+    
+    [ComEventInterface(typeof(_IUltraVncAxObjEvents), typeof(_IUltraVncAxObjEvents_EventProvider))]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComVisible(false)]
+    public interface _IUltraVncAxObjEvents_Event
+    {
+        
+        event _IUltraVncAxObjEvents_OnConnectedEventHandler OnConnected;
+        
+        event _IUltraVncAxObjEvents_OnDisconnectedEventHandler OnDisconnected;
+    }
     
     [ClassInterface(ClassInterfaceType.None)]
     [TypeLibType(TypeLibTypeFlags.FHidden)]
@@ -333,6 +355,51 @@ namespace Interop.ULTRAVNCAXLib
         {
             this.Finalize();
             System.GC.SuppressFinalize(this);
+        }
+
+        event _IUltraVncAxObjEvents_OnConnectedEventHandler _IUltraVncAxObjEvents_Event.OnConnected
+        {
+            add { this.add_OnConnected(value); }
+            remove { this.remove_OnConnected(value); }
+        }
+
+        event _IUltraVncAxObjEvents_OnDisconnectedEventHandler _IUltraVncAxObjEvents_Event.OnDisconnected
+        {
+            add { this.add_OnDisconnected(value); }
+            remove { this.remove_OnDisconnected(value); }
+        }
+
+        /// <summary>
+        /// Unadvises every sink still attached and releases the connection point. Any failure is
+        /// swallowed, as this also runs on teardown.
+        /// </summary>
+        public void Finalize()
+        {
+            bool lockTaken = false;
+            try
+            {
+                System.Threading.Monitor.Enter(this, ref lockTaken);
+                if ((this.m_ConnectionPoint != null))
+                {
+                    int tmpCount = this.m_aEventSinkHelpers.Count;
+                    for (int tmpIndex = 0; (tmpIndex < tmpCount); tmpIndex = (tmpIndex + 1))
+                    {
+                        _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = ((_IUltraVncAxObjEvents_SinkHelper)(this.m_aEventSinkHelpers[tmpIndex]));
+                        this.m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+            finally
+            {
+                if (lockTaken)
+                {
+                    System.Threading.Monitor.Exit(this);
+                }
+            }
         }
     }
 }
