@@ -137,6 +137,7 @@ namespace PsrApi.Internals.EncryptionHelpers
                         cipherStream.Seek(offset, SeekOrigin.Begin);
                         cipherStream.CopyTo(cryptoStream);
                     }
+                    cryptoStream.FlushFinalBlock();
                     clearStream.Seek(0, SeekOrigin.Begin);
                     clearStream.CopyTo(retVal);
                 }
