@@ -66,22 +66,17 @@ public static class NativeMessagingHost
 
     private static JObject? Read()
     {
-        Stream stdin = Console.OpenStandardInput();
+        using Stream stdin = Console.OpenStandardInput();
         var bytes = new byte[4];
         // The 4-byte prefix is read with BitConverter, which uses the machine's byte order.
-        stdin.ReadExactly(bytes, 0, 4);
+        stdin.ReadAtLeast(bytes, 4, throwOnEndOfStream: false);
         var bufferLength = BitConverter.ToInt32(bytes, 0);
-        char[] buffer = new char[bufferLength];
+        byte[] buffer = new byte[bufferLength];
 
-        using (var streamReader = new StreamReader(stdin))
-        {
-            while (streamReader.Peek() >= 0)
-            {
-                streamReader.Read(buffer, 0, buffer.Length);
-            }
-        }
+        // Exactly the message's bytes are read, so stdin is left at the next message's prefix.
+        stdin.ReadExactly(buffer, 0, bufferLength);
 
-        return JsonConvert.DeserializeObject<JObject>(new string(buffer));
+        return JsonConvert.DeserializeObject<JObject>(Encoding.UTF8.GetString(buffer));
     }
 
     private static void StartClientIpcChannel()
