@@ -145,17 +145,17 @@ namespace PsrApi.Tests
             Assert.True(realtime.IsConnected);
             Assert.Equal("Register " + token.Serialize(), _server.Next("Register"));
 
-            // a message without a channel raises nothing; PsrRealtimeEventType defines no code but Unknown
+            // a message without a channel raises nothing; an unknown type code gives Unknown
             _server.Send("{Data:'{}',Type:1}");
             string[] channels = { "ServerMessage", "ContainerChanged", "RoleChanged", "OrganisationUnitUserChanged", "OrganisationUnitGroupChanged",
                 "OnProgressStep", "OnProgressException", "OnProgressFinished", "DataBindingChanged" };
             foreach (string channel in channels)
             {
-                _server.Send("{Channel:'" + channel + "',Data:'" + (channel == "OnProgressFinished" ? "7" : "{}") + "',Type:1}");
+                _server.Send("{Channel:'" + channel + "',Data:'" + (channel == "OnProgressFinished" ? "7" : "{}") + "',Type:" + (channel == "RoleChanged" ? 9 : 1) + "}");
             }
-            string[] expected = { "Message PsrApi.Data.PsrServerMessage", "Unknown PsrApi.Data.PsrContainer", "Unknown PsrApi.Data.PsrRole",
-                "Unknown PsrApi.Data.PsrOrganisationUnitUser", "Unknown PsrApi.Data.PsrOrganisationUnitGroup", "Unknown PsrApi.Data.PsrProgressTokenArgs",
-                "Unknown PsrApi.Data.PsrProgressTokenErrorArgs", "Unknown 7", "Unknown PsrApi.Data.PsrDataBinding" };
+            string[] expected = { "Message PsrApi.Data.PsrServerMessage", "Updated PsrApi.Data.PsrContainer", "Unknown PsrApi.Data.PsrRole",
+                "Updated PsrApi.Data.PsrOrganisationUnitUser", "Updated PsrApi.Data.PsrOrganisationUnitGroup", "Updated PsrApi.Data.PsrProgressTokenArgs",
+                "Updated PsrApi.Data.PsrProgressTokenErrorArgs", "Updated 7", "Updated PsrApi.Data.PsrDataBinding" };
             Assert.Equal(expected, expected.Select(_ => events.TryTake(out string e, 10000) ? e : "none"));
 
             realtime.CloseConnection();

@@ -23,6 +23,9 @@ namespace PsrApi.Data.Enums
     /// </summary>
     public enum PsrRealtimeEventType
     {
-        Unknown = -1
+        Unknown = -1,
+        Created = 0,
+        Updated = 1,
+        Deleted = 2
     }
 }
