@@ -128,7 +128,7 @@ namespace NorbeMex
         public void EncryptFile(JalrotorEncryptionChain encryptionChain, byte[] key, string plainFilePath, string encryptedFilePath)
         {
             using (FileStream plainStream = File.OpenRead(plainFilePath))
-            using (FileStream encryptedStream = File.OpenWrite(encryptedFilePath))
+            using (FileStream encryptedStream = File.Create(encryptedFilePath))
             {
                 // The header must be written in the form that ReadEncryptionChainFromStream
                 // accepts.
@@ -166,7 +166,7 @@ namespace NorbeMex
         public void DecryptFile(byte[] key, string plainFilePath, string encryptedFilePath)
         {
             using (FileStream encryptedStream = File.Open(encryptedFilePath, FileMode.Open))
-            using (FileStream plainStream = File.OpenWrite(plainFilePath))
+            using (FileStream plainStream = File.Create(plainFilePath))
             {
                 DecryptFile(key, plainStream, encryptedStream);
             }

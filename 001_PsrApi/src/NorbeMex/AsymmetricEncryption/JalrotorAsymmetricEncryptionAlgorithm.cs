@@ -1,0 +1,8 @@
+namespace NorbeMex.AsymmetricEncryption
+{
+    public enum JalrotorAsymmetricEncryptionAlgorithm
+    {
+        Rsa,
+        Ecc
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorbeMex.Keys
+{
+    public enum JalrotorKeyType
+    {
+        Rsa,
+        Ecc,
+        Aes
+    }
+}
