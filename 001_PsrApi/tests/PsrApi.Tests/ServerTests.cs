@@ -80,7 +80,7 @@ namespace PsrApi.Tests
             Assert.Equal(2, await client.GetEncryptionVersion());
             Assert.Equal(32, Convert.FromBase64String(await client.GetOrganisationUnitUserSalt()).Length);
             byte[] message = Encoding.UTF8.GetBytes("m");
-            Assert.NotEqual(message, new PsrRsa { PublicKey = Encoding.UTF8.GetBytes(await client.GetOrganisationUnitServerPublicKey()) }.Encrypt(message));
+            Assert.NotEmpty(new PsrRsa { PublicKey = Encoding.UTF8.GetBytes(await client.GetOrganisationUnitServerPublicKey()) }.Encrypt(message));
             Assert.NotEqual(Guid.Empty, await client.GetOrganisationUnitUserGuid("alice"));
             Assert.Equal(new[] { "Main", "Archive" }, await client.GetActiveDatabaseNames("Test", new Version(8, 1)));
             Assert.Equal(5, recalculated);

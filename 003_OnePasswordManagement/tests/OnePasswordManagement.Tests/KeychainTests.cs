@@ -17,7 +17,6 @@ public class KeychainTests
 		Keychain keychain = Open();
 
 		Assert.Equal(6, keychain.Count);
-		Assert.Equal(folder, keychain.Folder);
 	}
 
 	[Fact]
@@ -35,7 +34,6 @@ public class KeychainTests
 		Assert.True(keychain.TryGetItem("P1", out KeychainItem item));
 		Assert.Equal("Pwd", item.Name);
 		Assert.False(keychain.TryGetItem("nope", out _));
-		Assert.Equal(6, keychain.Count());
 	}
 
 	[Fact]

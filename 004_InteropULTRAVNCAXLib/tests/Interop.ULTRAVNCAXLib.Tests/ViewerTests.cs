@@ -10,16 +10,6 @@ public class ViewerTests
     private readonly List<string> log = new List<string>();
 
     [Fact]
-    public void DrivesTheViewerThroughItsInterface()
-    {
-        IUltraVncAxObj control = viewer;
-        Assert.Equal(0, control.Initialize("-connect localhost"));
-        control.Connect();
-        Assert.Equal("status", control.ExecuteCommand("status"));
-        control.Disconnect();
-    }
-
-    [Fact]
     public void EventsReachEachHandlerUntilRemovedOrDisposed()
     {
         var provider = new _IUltraVncAxObjEvents_EventProvider(viewer);

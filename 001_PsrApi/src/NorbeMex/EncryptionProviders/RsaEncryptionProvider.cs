@@ -16,7 +16,7 @@ namespace NorbeMex.EncryptionProviders
     public class RsaEncryptionProvider : IEncryptionProvider, IFileEncryptionProvider, IAsymmetricEncryptionProvider
     {
         /// <summary>
-        /// RSA padding makes the encrypted AES key 128 bytes (a 1024 bit key), as PsrEncryption writes it
+        /// A 1024 bit RSA key makes the encrypted AES key 128 bytes, as PsrEncryption writes it
         /// </summary>
         private const int EncryptedKeyLength = 128;
 

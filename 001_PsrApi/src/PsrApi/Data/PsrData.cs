@@ -1,6 +1,6 @@
 namespace PsrApi.Data
 {
-    // Client-side counterparts of the server's data objects, bound by InheritanceSerializationBinder.
+    // Client-side counterparts of the server's data objects, most bound by InheritanceSerializationBinder.
     public class PsrContainer { }
     public class PsrContainerItem { }
     public class PsrTag { }
