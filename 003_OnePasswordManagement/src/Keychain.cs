@@ -33,6 +33,11 @@ public class Keychain : IEnumerable<KeychainItem>
 		// Later lookups ignore case.
 		itemsById = items.GroupBy(keySelector: (item) => item.Id, resultSelector: (_, group) => group.First())
 			.ToDictionary(a => a.Id, StringComparer.OrdinalIgnoreCase);
+		// Each item registers with its folder now, so a folder's children are complete from the start.
+		foreach (KeychainItem item in itemsById.Values)
+		{
+			_ = item.Folder;
+		}
 	}
 
 	#endregion
@@ -79,8 +84,7 @@ public class Keychain : IEnumerable<KeychainItem>
 	public IEnumerator<KeychainItem> GetEnumerator() => itemsById.Values.GetEnumerator();
 
 	/// <summary>
-	/// Folder only resolves once a child has asked for it, but a top-level folder has no FolderId,
-	/// so it stays null and counts as a root.
+	/// A top-level folder has no FolderId, so its Folder stays null and it counts as a root.
 	/// </summary>
 	public IEnumerable<KeychainItem> RootFolders() => FindByType("system.folder.Regular").Where(x => x.Folder == null);
 

@@ -40,8 +40,8 @@ public class KeychainItem
 	#region Properties
 
 	/// <summary>
-	/// Children are filled only as a side effect of each child reading its own Folder, so this is
-	/// empty until those children have been touched.
+	/// Children are filled as each child reads its own Folder, which the keychain does for every
+	/// item when it loads.
 	/// </summary>
 	public IEnumerable<KeychainItem> Children => (IEnumerable<KeychainItem>)children ?? Array.Empty<KeychainItem>();
 	public string Data

@@ -80,6 +80,8 @@ public class KeychainTests
 	{
 		Keychain keychain = Open();
 
+		// a freshly opened folder knows its children before any of them is read
+		Assert.Equal(new[] { "Site", "Sub" }, Names(keychain["F1"].Children));
 		Assert.Equal(new[] { "Note" }, Names(keychain.Unassigned()));
 		KeychainItem work = Assert.Single(keychain.RootFolders());
 		Assert.Equal("Work", work.Name);
