@@ -188,6 +188,10 @@ namespace NorbeMex
             {
                 byte[] encryptedBytes = encryptedStream.ToByteArray();
                 byte[] plain = provider.Decrypt(key, encryptedBytes);
+                if (plain == null)
+                {
+                    throw new DecryptionInvalidKeyException(chain, "Invalid key used for decryption (result is null)");
+                }
                 plainStream.Write(plain, 0, plain.Length);
             }
         }

@@ -118,6 +118,11 @@ namespace NorbeMex.Tests
             Assert.Equal(Clear, File.ReadAllBytes(result));
             _engine.EncryptFile(Rsa_Pbkdf2Sha1_AesCbc, _rsa.PublicKey, plain, cipher);
             Assert.Equal(Clear, PsrEncryption.DecryptFileWithPrivateKeyToMemoryStream(_rsa.PrivateKey, cipher).ToArray());
+            // with a 2048 bit key the encrypted AES key is 256 bytes
+            PsrRsa rsa2048 = new PsrRsa(new RSACryptoServiceProvider(2048));
+            PsrEncryption.EncryptFileWithPublicKey(rsa2048, plain, cipher);
+            _engine.DecryptFile(rsa2048.PrivateKey, result, cipher);
+            Assert.Equal(Clear, File.ReadAllBytes(result));
         }
 
         [Fact]

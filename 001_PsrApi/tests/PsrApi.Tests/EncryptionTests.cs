@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using PsrApi.Internals;
 using PsrApi.Internals.EncryptionHelpers;
@@ -24,6 +25,10 @@ namespace PsrApi.Tests
             byte[] stored = Convert.FromBase64String("AQEFAAWhYJuMm1EXsylbVr4dkpwGAQUABdbev/MPcJYnVb8yAw6tCCIBBQAFuROE14TBAfstCZyG1hbGaA==");
             Assert.Equal("Hello", PsrEncryption.DecryptWithPassword("secret".GetBytes(), stored).GetText());
             Assert.Null(PsrEncryption.DecryptWithPassword("wrong".GetBytes(), stored));
+            using (PsrPbkdf2 pbkdf2 = new PsrPbkdf2("secret".GetBytes()))
+            {
+                Assert.Equal(pbkdf2.Key, pbkdf2.Key);
+            }
         }
 
         [Fact]
@@ -91,6 +96,19 @@ namespace PsrApi.Tests
             PsrEncryption.DecryptFileWithPrivateKey(rsa.PrivateKey, cipher, result);
             Assert.Equal(content, File.ReadAllBytes(result));
             Assert.Equal(content, PsrEncryption.DecryptFileWithPrivateKeyToMemoryStream(rsa.PrivateKey, cipher).ToArray());
+
+            // a 2048 bit key encrypts the AES key to 256 bytes
+            PsrRsa rsa2048 = new PsrRsa(new RSACryptoServiceProvider(2048));
+            PsrEncryption.EncryptFileWithPublicKey(rsa2048, clear, cipher);
+            PsrEncryption.DecryptFileWithPrivateKey(rsa2048, cipher, result);
+            Assert.Equal(content, File.ReadAllBytes(result));
+            Assert.Equal(content, PsrEncryption.DecryptFileWithPrivateKeyToMemoryStream(rsa2048, cipher).ToArray());
+
+            // encrypting over a longer file leaves none of its bytes behind
+            File.WriteAllBytes(clear, Clear);
+            PsrAes aes = new PsrAes(new byte[32]);
+            aes.FileEncrypt(clear, cipher);
+            Assert.Equal(Clear, aes.StreamDecrypt(cipher).ToArray());
         }
 
         [Fact]

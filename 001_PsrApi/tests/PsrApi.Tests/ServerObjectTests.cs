@@ -52,6 +52,7 @@ namespace PsrApi.Tests
             Assert.Equal(typeof(PsrContainer), binder.BindToType("PsrDataLayer", "PsrDataLayer.Structure.JalrotorContainer"));
             Assert.Equal(typeof(PsrListFilterObjectTag), binder.BindToType("PsrDataLayer", "PsrDataLayer.FilterObjects.ListFilterObjectTag"));
             Assert.Equal(typeof(PsrKey), binder.BindToType("PsrDataLayer", "PsrDataLayer.DataKey.JalrotorKey"));
+            Assert.Equal(typeof(PsrKey), binder.BindToType("PsrDataLayer", "PsrDataLayer.DataKeys.JalrotorKey"));
             Assert.Equal(typeof(PendingDataRightTaskEncryptRightKey), binder.BindToType("PsrBusinessLayer", "PsrBusinessLayer.DataObjects.PendingDataRightTaskEncryptRightKey"));
             // a type of this library is also accepted under its own name
             Assert.Equal(typeof(PsrTag), binder.BindToType("PsrApi", "PsrApi.Data.PsrTag"));

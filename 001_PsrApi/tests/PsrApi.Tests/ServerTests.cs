@@ -24,8 +24,10 @@ namespace PsrApi.Tests
     /// </summary>
     public sealed class PsrServerFixture : IDisposable
     {
-        private readonly Process _server;
-        private readonly BlockingCollection<string> _lines = new BlockingCollection<string>();
+        private readonly string _arguments;
+        private Process _server;
+        private BlockingCollection<string> _lines;
+        private string _thumbprint;
         public readonly string Endpoint;
         public readonly HttpClientHandler Handler;
 
@@ -35,15 +37,32 @@ namespace PsrApi.Tests
             string host = $"127.{(pid >> 16) + 1}.{pid >> 8 & 255}.{pid & 255}";
             Endpoint = host + ":11016";
             string dll = typeof(PsrServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "PsrServer").Value;
-            _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --Host {host} --Databases Main,Archive --Users alice --ApiKey key1")
+            _arguments = $"\"{dll}\" --Host {host} --Databases Main,Archive --Users alice --ApiKey key1";
+            Start();
+            // a caller's handler that trusts the certificate the stand-in made
+            Handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => c.Thumbprint == _thumbprint };
+        }
+
+        private void Start()
+        {
+            BlockingCollection<string> lines = _lines = new BlockingCollection<string>();
+            _server = Process.Start(new ProcessStartInfo("dotnet", _arguments)
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
             });
-            _server.OutputDataReceived += (s, e) => { if (e.Data == null) _lines.CompleteAdding(); else _lines.Add(e.Data); };
+            _server.OutputDataReceived += (s, e) => { if (e.Data == null) lines.CompleteAdding(); else lines.Add(e.Data); };
             _server.BeginOutputReadLine();
-            // a caller's handler that trusts the certificate the stand-in made
-            string thumbprint = Next("PsrServer on").Split(' ').Last();
-            Handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => c.Thumbprint == thumbprint };
+            _thumbprint = Next("PsrServer on").Split(' ').Last();
+        }
+
+        /// <summary>
+        /// Kills the server, which drops its connections without a close, and starts it again
+        /// </summary>
+        public void Restart()
+        {
+            _server.Kill();
+            _server.WaitForExit();
+            Start();
         }
 
         public string Next(string start)
@@ -66,6 +85,13 @@ namespace PsrApi.Tests
 
     public class ServerTests : IClassFixture<PsrServerFixture>
     {
+        private class ResultlessClient : PsrWebServiceClientBase
+        {
+            public ResultlessClient(string baseUrl, HttpMessageHandler handler) : base($"{baseUrl}/WebMaintenanceService/", handler) { }
+            public Task Missing() => Get();
+            public Task MissingPost() => Post(new object());
+        }
+
         private readonly PsrServerFixture _server;
 
         public ServerTests(PsrServerFixture server) => _server = server;
@@ -122,6 +148,11 @@ namespace PsrApi.Tests
             Assert.Equal("The user bob does not exist", fault.Message);
             Assert.Equal(404, fault.ExceptionCode);
             Assert.Equal(PsrApiExceptionCode.ConnectionToServerDown, (await Assert.ThrowsAsync<PsrApiException>(() => maintenance.GetOrganisationUnitUserGuid(""))).ExceptionCode);
+
+            // a call without a result fails on an error status whose body holds no Message
+            ResultlessClient resultless = new ResultlessClient(_server.Endpoint, _server.Handler);
+            await Assert.ThrowsAsync<Exception>(() => resultless.Missing());
+            await Assert.ThrowsAsync<Exception>(() => resultless.MissingPost());
         }
 
         [Fact]
@@ -158,9 +189,14 @@ namespace PsrApi.Tests
                 "Updated PsrApi.Data.PsrProgressTokenErrorArgs", "Updated 7", "Updated PsrApi.Data.PsrDataBinding" };
             Assert.Equal(expected, expected.Select(_ => events.TryTake(out string e, 10000) ? e : "none"));
 
+            // the server drops the connection: the client connects again and registers anew
+            _server.Restart();
+            Assert.Equal("Register " + token.Serialize(), _server.Next("Register"));
+
             realtime.CloseConnection();
             Assert.False(realtime.IsConnected);
-            Assert.Equal(new[] { true, false }, states);
+            // each failed attempt while the server is away reports false once more
+            Assert.Equal(new[] { true, false, true, false }, states.Where((state, i) => i == 0 || state != states[i - 1]));
         }
     }
 }

@@ -15,11 +15,6 @@ namespace NorbeMex.EncryptionProviders
     /// </summary>
     public class RsaEncryptionProvider : IEncryptionProvider, IFileEncryptionProvider, IAsymmetricEncryptionProvider
     {
-        /// <summary>
-        /// A 1024 bit RSA key makes the encrypted AES key 128 bytes, as PsrEncryption writes it
-        /// </summary>
-        private const int EncryptedKeyLength = 128;
-
         public JalrotorEncryptionChain EncryptionChain => JalrotorEncryptionChain.Rsa_Pbkdf2Sha1_AesCbc;
 
         public byte[] Encrypt(byte[] key, byte[] plainValue)
@@ -52,7 +47,9 @@ namespace NorbeMex.EncryptionProviders
         public void DecryptFile(byte[] key, Stream encryptedStream, Stream plainStream)
         {
             byte[] salt = PsrEncryptionForm.Read(encryptedStream, PsrEncryptionForm.SaltLength);
-            byte[] aesKey = new PsrRsa { PrivateKey = key }.Decrypt(PsrEncryptionForm.Read(encryptedStream, EncryptedKeyLength));
+            PsrRsa rsa = new PsrRsa { PrivateKey = key };
+            // The encrypted AES key is as long as the RSA key, as PsrEncryption writes it
+            byte[] aesKey = rsa.Decrypt(PsrEncryptionForm.Read(encryptedStream, rsa.KeySize / 8));
             byte[] iv = PsrEncryptionForm.Read(encryptedStream, PsrEncryptionForm.IvLength);
             PsrEncryptionForm.DecryptRest(PsrEncryptionForm.Aes(aesKey, salt, iv), encryptedStream, plainStream, EncryptionChain);
         }

@@ -103,8 +103,9 @@ namespace PsrApi.Internals
             await ConnectAsync();
 
             // Blocking on Result is safe here because ConnectAsync has already awaited this same
-            // task, so it is complete; the value is false after a timeout.
-            IsConnected = _connectionCompleted.Task.Result;
+            // task, so it is complete; the value is false after a timeout. A CloseConnection in
+            // the meantime has cleared it, which counts as not connected.
+            IsConnected = _connectionCompleted?.Task.Result == true;
         }
 
         public async Task ConnectAsync()
@@ -112,8 +113,8 @@ namespace PsrApi.Internals
             // Already connected
             var connectionInProgress = _connectionCompleted;
             // A non-null completion source means an attempt is running or has finished, so a
-            // second caller waits on that result instead of starting another loop; only
-            // CloseConnection clears it.
+            // second caller waits on that result instead of starting another loop; CloseConnection
+            // and a reconnect after an abnormal close clear it.
             if (connectionInProgress != null)
             {
                 await connectionInProgress.Task;
@@ -157,20 +158,19 @@ namespace PsrApi.Internals
                     } while (_ws.ReadyState != WebSocketState.Open);
 
                     _isConnecting = false;
-                    _connectionCompleted.SetResult(true);
+                    _connectionCompleted?.TrySetResult(true);
                 }
             });
 
-            // WaitAny returns -1 when the 10000 ms pass without the connect task finishing, so any
-            // index of zero or more means the loop reached an open socket in time.
-            var successful = Task.WaitAny(new [] { connectingTask }, 10000) >= 0;
+            // WaitAny returns -1 when the 10000 ms pass without a result, so any index of zero or
+            // more means a loop, this one or one still running from before, reached an open socket
+            // in time. A task that returned early sets no result.
+            var successful = Task.WaitAny(new [] { connectionInProgress.Task }, 10000) >= 0;
             if (!successful)
             {
                 _isConnecting = false;
-                // The connect task keeps running after a timeout and later calls SetResult(true)
-                // on the same completion source, which throws inside that task once the result is
-                // already false.
-                _connectionCompleted.SetResult(false);
+                // The connect task keeps running after a timeout; a later success leaves this result.
+                connectionInProgress.TrySetResult(false);
             }
 
             await connectionInProgress.Task;
@@ -217,9 +217,9 @@ namespace PsrApi.Internals
             // closed.
             if (e.Code == (ushort)CloseStatusCode.Abnormal)
             {
-                // ConnectAsync returns the old completed result while _connectionCompleted is
-                // still set, so this reconnect only starts a new loop after CloseConnection
-                // cleared it.
+                // A finished attempt is cleared so that ConnectAsync starts a new loop; one still
+                // running is awaited.
+                if (_connectionCompleted?.Task.IsCompleted == true) _connectionCompleted = null;
                 await ConnectAsync();
             }
         }

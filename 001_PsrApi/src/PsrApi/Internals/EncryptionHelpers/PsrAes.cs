@@ -80,6 +80,7 @@ namespace PsrApi.Internals.EncryptionHelpers
 
             using (FileStream clearStream = new FileStream(cipherFileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
             {
+                clearStream.SetLength(offset);
                 clearStream.Seek(offset, SeekOrigin.Begin);
                 using (CryptoStream cryptoStream = new CryptoStream(clearStream, _aes.CreateEncryptor(), CryptoStreamMode.Write))
                 using (FileStream cipherStream = new FileStream(clearFileName, FileMode.Open, FileAccess.Read, FileShare.Read))

@@ -168,11 +168,11 @@ namespace PsrApi.Internals.EncryptionHelpers
             {
                 fs.Write(BitConverter.GetBytes(0), 0, 4);
                 fs.Write(salt, 0, 16);
-                // RSA Padding increases cipher size at 128byte
-                fs.Write(encryptedAesKey, 0, 128);
+                // RSA Padding makes the cipher as long as the key: 128 bytes for a 1024 bit key
+                fs.Write(encryptedAesKey, 0, rsa.KeySize / 8);
                 fs.Write(iv, 0, 16);
             }
-            aes.FileEncrypt(clearFileName, cipherFileName, 164);
+            aes.FileEncrypt(clearFileName, cipherFileName, 36 + rsa.KeySize / 8);
         }
 
         /// <summary>
@@ -299,8 +299,8 @@ namespace PsrApi.Internals.EncryptionHelpers
                 if (BitConverter.ToInt32(first, 0) != 0) return null;
                 byte[] salt = new byte[16]; // salt for key derivation
                 cipherStream.Read(salt, 0, 16);
-                byte[] encryptedAesKey = new byte[128]; // RSA Padding increases size at 128byte
-                cipherStream.Read(encryptedAesKey, 0, 128);
+                byte[] encryptedAesKey = new byte[rsa.KeySize / 8]; // RSA Padding makes it as long as the key
+                cipherStream.Read(encryptedAesKey, 0, encryptedAesKey.Length);
                 byte[] aesKey = rsa.Decrypt(encryptedAesKey);
                 byte[] iv = new byte[16];
                 cipherStream.Read(iv, 0, 16);
@@ -310,7 +310,7 @@ namespace PsrApi.Internals.EncryptionHelpers
                     aesDerivedKey = pbkdf2.Key;
                 }
                 PsrAes aes = new PsrAes(aesDerivedKey, iv);
-                var tmp = aes.StreamDecrypt(cipherFileName, 164);
+                var tmp = aes.StreamDecrypt(cipherFileName, 36 + encryptedAesKey.Length);
                 return tmp;
             }
         }
@@ -332,8 +332,8 @@ namespace PsrApi.Internals.EncryptionHelpers
                 if (BitConverter.ToInt32(first, 0) != 0) return;
                 byte[] salt = new byte[16]; // salt for key derivation
                 cipherStream.Read(salt, 0, 16);
-                byte[] encryptedAesKey = new byte[128]; // RSA Padding increases size at 128byte
-                cipherStream.Read(encryptedAesKey, 0, 128);
+                byte[] encryptedAesKey = new byte[rsa.KeySize / 8]; // RSA Padding makes it as long as the key
+                cipherStream.Read(encryptedAesKey, 0, encryptedAesKey.Length);
                 byte[] aesKey = rsa.Decrypt(encryptedAesKey);
                 byte[] iv = new byte[16];
                 cipherStream.Read(iv, 0, 16);
@@ -343,7 +343,7 @@ namespace PsrApi.Internals.EncryptionHelpers
                     aesDerivedKey = pbkdf2.Key;
                 }
                 PsrAes aes = new PsrAes(aesDerivedKey, iv);
-                aes.FileDecrypt(cipherFileName, clearFileName, 164);
+                aes.FileDecrypt(cipherFileName, clearFileName, 36 + encryptedAesKey.Length);
             }
         }
 

@@ -8,6 +8,7 @@ namespace PsrApi.Internals.EncryptionHelpers
         private readonly int _keyBytes;
         private readonly byte[] _salt;
         private readonly Rfc2898DeriveBytes _2898DeriveBytes;
+        private byte[] _key;
 
         public PsrPbkdf2(byte[] password, int iteration = 1000, int saltBytes = 16, int keyBytes = 32)
         {
@@ -27,7 +28,7 @@ namespace PsrApi.Internals.EncryptionHelpers
             _2898DeriveBytes = new Rfc2898DeriveBytes(password, _salt, iteration);
         }
 
-        public byte[] Key => _2898DeriveBytes?.GetBytes(_keyBytes);
+        public byte[] Key => _key ?? (_key = _2898DeriveBytes?.GetBytes(_keyBytes));
 
         public byte[] Salt => _salt;
 

@@ -77,6 +77,10 @@ namespace PsrApi.Internals.EncryptionHelpers
             set => PublicKey = System.Convert.FromBase64String(value);
         }
 
+        /// <summary>
+        /// Size of the key in bits
+        /// </summary>
+        public int KeySize => _rsaProvider.KeySize;
 
         /// <summary>
         /// Writes the public key to a Xml file
@@ -97,8 +101,8 @@ namespace PsrApi.Internals.EncryptionHelpers
         {
             StreamReader sr = new StreamReader(file);
             string key = sr.ReadToEnd();
-            RSAKeyExtensions.FromXmlString(_rsaProvider, key);
             sr.Close();
+            RSAKeyExtensions.FromXmlString(_rsaProvider, key);
         }
 
         /// <summary>
@@ -119,8 +123,8 @@ namespace PsrApi.Internals.EncryptionHelpers
         {
             StreamReader sr = new StreamReader(file);
             string key = sr.ReadToEnd();
-            RSAKeyExtensions.FromXmlString(_rsaProvider, key);
             sr.Close();
+            RSAKeyExtensions.FromXmlString(_rsaProvider, key);
         }
 
         /// <summary>
@@ -205,9 +209,9 @@ namespace PsrApi.Internals.EncryptionHelpers
                 var xDocument = XDocument.Parse(privateKeyXml);
                 var rsaKeyValueElement = xDocument.Root;
                 var isElementUpdated = RepairPrivateKeyParameterIfNecessary(rsaKeyValueElement?.Element("DP"))
-                    || RepairPrivateKeyParameterIfNecessary(rsaKeyValueElement?.Element("DQ"))
-                    || RepairPrivateKeyParameterIfNecessary(rsaKeyValueElement?.Element("InverseQ"))
-                    || RepairPrivateKeyParameterIfNecessary(rsaKeyValueElement?.Element("D"));
+                    | RepairPrivateKeyParameterIfNecessary(rsaKeyValueElement?.Element("DQ"))
+                    | RepairPrivateKeyParameterIfNecessary(rsaKeyValueElement?.Element("InverseQ"))
+                    | RepairPrivateKeyParameterIfNecessary(rsaKeyValueElement?.Element("D"));
 
                 if (isElementUpdated)
                     privateKeyXml = xDocument.ToString();
@@ -221,7 +225,7 @@ namespace PsrApi.Internals.EncryptionHelpers
         }
 
         /// <summary>
-        /// Repairs a Base64 private key parameter by preceding it with a zero if necessary.
+        /// Repairs a Base64 private key parameter by preceding it with zeros if necessary.
         /// </summary>
         /// <param name="parameter">The parameter to change.</param>
         /// <returns>True if the parameter was changed, otherwise false.</returns>
@@ -260,9 +264,9 @@ namespace PsrApi.Internals.EncryptionHelpers
             if (count > 0)
                 for (var i = 0; i < count; i++)
                 {
-                    zeroedVal = new byte[val.Length + 1];
+                    zeroedVal = new byte[val.Length + count];
                     zeroedVal[0] = 0x0;
-                    Array.Copy(val, 0, zeroedVal, 1, val.Length);
+                    Array.Copy(val, 0, zeroedVal, count, val.Length);
                 }
 
             return zeroedVal;

@@ -205,9 +205,9 @@ namespace PsrApi.Internals.ServiceClients
 
                 // PsrDataLayer.DataKeys
                 case "PsrDataLayer.DataKey.JalrotorKey":
-                    // This name is matched exactly as written, and its namespace differs from the
-                    // neighbouring key cases. Keep it in step with the name the server actually
-                    // sends.
+                case "PsrDataLayer.DataKeys.JalrotorKey":
+                    // Matched under the namespace of the neighbouring key cases and under the
+                    // singular DataKey as well.
                     return typeof(Data.DataKeys.PsrKey);
                 case "PsrDataLayer.DataKeys.CredentialCheckKey":
                     return typeof(Data.DataKeys.CredentialCheckKey);

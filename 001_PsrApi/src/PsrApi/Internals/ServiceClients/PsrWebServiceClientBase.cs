@@ -66,7 +66,7 @@ namespace PsrApi.Internals.ServiceClients
             // A slash is appended here and the derived clients' addresses already end in one, so
             // the address ends in a double slash.
             _baseUrl = baseUrl + "/";
-            if (!baseUrl.StartsWith("https://"))
+            if (!baseUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 // This branch rebuilds the address from the raw baseUrl, so the appended slash is
                 // lost when the scheme has to be added.
@@ -120,9 +120,9 @@ namespace PsrApi.Internals.ServiceClients
             {
                 throw new PsrApiException(PsrApiExceptionCode.Unauthorized);
             }
-            // When the body holds no Message, this method returns without an error even though the
-            // status was not OK.
             ParseResponseForServiceException(responseString);
+
+            throw new Exception("Error while parsing the response from Ellavan Password Secure Server");
         }
 
         protected async Task<T> Get<T>(Dictionary<string, string> getParams = null,
@@ -160,6 +160,8 @@ namespace PsrApi.Internals.ServiceClients
                 throw new PsrApiException(PsrApiExceptionCode.Unauthorized);
             }
             ParseResponseForServiceException(responseString);
+
+            throw new Exception("Error while parsing the response from Ellavan Password Secure Server");
         }
 
         private string SerializeObject(object o, bool addType = false)
@@ -209,10 +211,9 @@ namespace PsrApi.Internals.ServiceClients
 
         private void ParseResponseForServiceException(string responseString)
         {
-            // A null result here, from an empty body, would make the member access throw at run
-            // time.
+            // An empty body gives a null result and no Message.
             dynamic result = DeserializeObject<dynamic>(responseString);
-            if (!string.IsNullOrWhiteSpace((string)result.Message))
+            if (!string.IsNullOrWhiteSpace((string)result?.Message))
             {
                 throw new PsrServiceException((string)result.Message)
                 {
