@@ -371,7 +371,7 @@ namespace Interop.ULTRAVNCAXLib
 
         /// <summary>
         /// Unadvises every sink still attached and releases the connection point. Any failure is
-        /// swallowed, as this also runs on teardown.
+        /// swallowed, as Dispose runs on teardown; the garbage collector does not call this method.
         /// </summary>
         public void Finalize()
         {
