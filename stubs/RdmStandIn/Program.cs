@@ -1,4 +1,4 @@
-// Stand-in for the desktop application that the native-messaging host (002_Daldevel) reaches: a
+// Stand-in for the desktop application that the native-messaging host (Daldevel) reaches: a
 // plain console program, not the application. It serves the application's named pipe in the host's
 // wire form (one ProxyCall line in, one ProxyReply line out), dispatches each call by name and
 // argument count to StandInApplication, and logs every call on stdout. Optional argument: the pipe

@@ -8,7 +8,7 @@ using NorbeMex.Utils;
 using PsrApi.Internals.EncryptionHelpers;
 
 // Encrypts and decrypts a text with a password and with a fresh RSA key pair, then signs it:
-// dotnet run --project 001_PsrApi/example -- <text> <password>
+// dotnet run --project PsrApi/example -- <text> <password>
 if (args.Length != 2)
 {
     Console.Error.WriteLine("usage: <text> <password>");
