@@ -122,7 +122,7 @@ namespace Interop.ULTRAVNCAXLib
         /// </summary>
         public void OnConnected()
         {
-            if ((this.m_OnConnectedDelegate != null))
+            if (this.m_OnConnectedDelegate != null)
             {
                 this.m_OnConnectedDelegate();
             }
@@ -134,7 +134,7 @@ namespace Interop.ULTRAVNCAXLib
         /// </summary>
         public void OnDisconnected(string reason)
         {
-            if ((this.m_OnDisconnectedDelegate != null))
+            if (this.m_OnDisconnectedDelegate != null)
             {
                 this.m_OnDisconnectedDelegate(reason);
             }
@@ -142,9 +142,6 @@ namespace Interop.ULTRAVNCAXLib
 
         internal _IUltraVncAxObjEvents_SinkHelper()
         {
-            this.m_dwCookie = 0;
-            this.m_OnConnectedDelegate = null;
-            this.m_OnDisconnectedDelegate = null;
         }
     }
 
@@ -162,30 +159,14 @@ namespace Interop.ULTRAVNCAXLib
 
         private void Init()
         {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint tmpConnectionPoint = null;
-            // These bytes are the little-endian layout of the _IUltraVncAxObjEvents GUID, so
-            // FindConnectionPoint looks up the connection point for that event interface.
-            System.Guid tmpIID = new System.Guid(new byte[] {
-                        108,
-                        188,
-                        84,
-                        90,
-                        134,
-                        99,
-                        209,
-                        65,
-                        167,
-                        208,
-                        105,
-                        78,
-                        16,
-                        216,
-                        77,
-                        216});
-            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(this.m_wkConnectionPointContainer.Target)).FindConnectionPoint(ref tmpIID, out tmpConnectionPoint);
+            System.Runtime.InteropServices.ComTypes.IConnectionPoint tmpConnectionPoint;
+            // The GUID of _IUltraVncAxObjEvents, so FindConnectionPoint looks up the connection
+            // point for that event interface.
+            System.Guid tmpIID = typeof(_IUltraVncAxObjEvents).GUID;
+            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref tmpIID, out tmpConnectionPoint);
             // The connection point is shared by every subscription. The helper list starts empty
             // and is recreated each time Init runs.
-            this.m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(tmpConnectionPoint));
+            this.m_ConnectionPoint = tmpConnectionPoint;
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -201,16 +182,15 @@ namespace Interop.ULTRAVNCAXLib
                 // The lock is taken on this instance, so adds and removes for both events are
                 // serialized against one another and against Init.
                 System.Threading.Monitor.Enter(this, ref lockTaken);
-                if ((this.m_ConnectionPoint == null))
+                if (this.m_ConnectionPoint == null)
                 {
                     this.Init();
                 }
                 _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = new _IUltraVncAxObjEvents_SinkHelper();
-                int tmpCookie = 0;
                 // Advise is called before the delegate is attached, so an event raised in between
                 // reaches a helper whose delegate is still null and is dropped by the null check
                 // in the helper.
-                this.m_ConnectionPoint.Advise(tmpSinkHelper, out tmpCookie);
+                this.m_ConnectionPoint.Advise(tmpSinkHelper, out int tmpCookie);
                 tmpSinkHelper.m_dwCookie = tmpCookie;
                 tmpSinkHelper.m_OnConnectedDelegate = TempDelegate;
                 this.m_aEventSinkHelpers.Add(tmpSinkHelper);
@@ -232,26 +212,25 @@ namespace Interop.ULTRAVNCAXLib
                 System.Threading.Monitor.Enter(this, ref lockTaken);
                 // The list is null before the first add and after the last remove, and in both
                 // cases there is nothing to unsubscribe.
-                if ((this.m_aEventSinkHelpers != null))
+                if (this.m_aEventSinkHelpers != null)
                 {
-                    int tmpCount = 0;
-                    tmpCount = this.m_aEventSinkHelpers.Count;
-                    for (int tmpIndex = 0; (tmpIndex < tmpCount); tmpIndex = (tmpIndex + 1))
+                    int tmpCount = this.m_aEventSinkHelpers.Count;
+                    for (int tmpIndex = 0; tmpIndex < tmpCount; tmpIndex++)
                     {
-                        _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = ((_IUltraVncAxObjEvents_SinkHelper)(this.m_aEventSinkHelpers[tmpIndex]));
+                        _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = (_IUltraVncAxObjEvents_SinkHelper)this.m_aEventSinkHelpers[tmpIndex];
                         // Each sink helper carries only one delegate, so a helper whose
                         // OnConnected delegate is null is an OnDisconnected subscription and is
                         // skipped. Equals matches by target and method, so only the first matching
                         // subscription is removed per call.
-                        if (((tmpSinkHelper.m_OnConnectedDelegate != null) 
-                                    && tmpSinkHelper.m_OnConnectedDelegate.Equals(TempDelegate)))
+                        if (tmpSinkHelper.m_OnConnectedDelegate != null
+                                    && tmpSinkHelper.m_OnConnectedDelegate.Equals(TempDelegate))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(tmpIndex);
                             this.m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
                             // tmpCount is the count taken before RemoveAt, so a value above 1
                             // means other subscriptions remain and the shared connection point
                             // must stay alive.
-                            if ((tmpCount > 1))
+                            if (tmpCount > 1)
                             {
                                 break;
                             }
@@ -281,13 +260,12 @@ namespace Interop.ULTRAVNCAXLib
             try
             {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
-                if ((this.m_ConnectionPoint == null))
+                if (this.m_ConnectionPoint == null)
                 {
                     this.Init();
                 }
                 _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = new _IUltraVncAxObjEvents_SinkHelper();
-                int tmpCookie = 0;
-                this.m_ConnectionPoint.Advise(tmpSinkHelper, out tmpCookie);
+                this.m_ConnectionPoint.Advise(tmpSinkHelper, out int tmpCookie);
                 tmpSinkHelper.m_dwCookie = tmpCookie;
                 tmpSinkHelper.m_OnDisconnectedDelegate = TempDelegate;
                 this.m_aEventSinkHelpers.Add(tmpSinkHelper);
@@ -307,23 +285,22 @@ namespace Interop.ULTRAVNCAXLib
             try
             {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
-                if ((this.m_aEventSinkHelpers != null))
+                if (this.m_aEventSinkHelpers != null)
                 {
-                    int tmpCount = 0;
-                    tmpCount = this.m_aEventSinkHelpers.Count;
-                    for (int tmpIndex = 0; (tmpIndex < tmpCount); tmpIndex = (tmpIndex + 1))
+                    int tmpCount = this.m_aEventSinkHelpers.Count;
+                    for (int tmpIndex = 0; tmpIndex < tmpCount; tmpIndex++)
                     {
-                        _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = ((_IUltraVncAxObjEvents_SinkHelper)(this.m_aEventSinkHelpers[tmpIndex]));
+                        _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = (_IUltraVncAxObjEvents_SinkHelper)this.m_aEventSinkHelpers[tmpIndex];
                         // Helpers created for OnConnected have a null OnDisconnected delegate and
                         // never match here.
-                        if (((tmpSinkHelper.m_OnDisconnectedDelegate != null) 
-                                    && tmpSinkHelper.m_OnDisconnectedDelegate.Equals(TempDelegate)))
+                        if (tmpSinkHelper.m_OnDisconnectedDelegate != null
+                                    && tmpSinkHelper.m_OnDisconnectedDelegate.Equals(TempDelegate))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(tmpIndex);
                             this.m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
                             // The count was read before RemoveAt; only when it was 1 is the list
                             // now empty and the connection point torn down.
-                            if ((tmpCount > 1))
+                            if (tmpCount > 1)
                             {
                                 break;
                             }
@@ -348,7 +325,7 @@ namespace Interop.ULTRAVNCAXLib
         {
             // The cast fails immediately here if the object does not support connection points,
             // rather than later on the first subscription.
-            this.m_wkConnectionPointContainer = new System.WeakReference(((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(connectionPointContainer)), false);
+            this.m_wkConnectionPointContainer = new System.WeakReference((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)connectionPointContainer, false);
         }
 
         public void Dispose()
@@ -379,12 +356,12 @@ namespace Interop.ULTRAVNCAXLib
             try
             {
                 System.Threading.Monitor.Enter(this, ref lockTaken);
-                if ((this.m_ConnectionPoint != null))
+                if (this.m_ConnectionPoint != null)
                 {
                     int tmpCount = this.m_aEventSinkHelpers.Count;
-                    for (int tmpIndex = 0; (tmpIndex < tmpCount); tmpIndex = (tmpIndex + 1))
+                    for (int tmpIndex = 0; tmpIndex < tmpCount; tmpIndex++)
                     {
-                        _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = ((_IUltraVncAxObjEvents_SinkHelper)(this.m_aEventSinkHelpers[tmpIndex]));
+                        _IUltraVncAxObjEvents_SinkHelper tmpSinkHelper = (_IUltraVncAxObjEvents_SinkHelper)this.m_aEventSinkHelpers[tmpIndex];
                         this.m_ConnectionPoint.Unadvise(tmpSinkHelper.m_dwCookie);
                     }
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(this.m_ConnectionPoint);
