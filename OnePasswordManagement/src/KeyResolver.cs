@@ -49,9 +49,7 @@ public class KeyResolver
 	private static StoredKeyList LoadKeyList(string folder)
 	{
 		string json = File.ReadAllText(Path.Combine(folder, $"data{Path.DirectorySeparatorChar}default{Path.DirectorySeparatorChar}encryptionKeys.js"));
-		StoredKeyList keyList = JsonConvert.DeserializeObject<StoredKeyList>(json);
-
-		return keyList;
+		return JsonConvert.DeserializeObject<StoredKeyList>(json);
 	}
 	#endregion
 }

@@ -110,7 +110,7 @@ public class Keychain : IEnumerable<KeychainItem>
 			JArray obj = (JArray)item;
 			// Columns 0 to 5 and 7 are read positionally; column 6 is skipped. A row shorter than
 			// eight entries throws.
-			StoredItemHeader storedItem = new()
+			yield return new StoredItemHeader
 			{
 				Id = (string)obj[0],
 				Type = (string)obj[1],
@@ -120,8 +120,6 @@ public class Keychain : IEnumerable<KeychainItem>
 				FolderId = (string)obj[5],
 				IsDeleted = (string)obj[7] == "Y",
 			};
-
-			yield return storedItem;
 		}
 	}
 
@@ -138,9 +136,7 @@ public class Keychain : IEnumerable<KeychainItem>
 	{
 		foreach (StoredItemHeader itemHeader in LoadContent(folder))
 		{
-			KeychainItem item = new(itemHeader, loader: this.loader, decrypter: this.decrypter, keyResolver: this.keyResolver, itemResolver: this.ItemResolver);
-
-			yield return item;
+			yield return new KeychainItem(itemHeader, loader: this.loader, decrypter: this.decrypter, keyResolver: this.keyResolver, itemResolver: this.ItemResolver);
 		}
 	}
 	#endregion

@@ -39,12 +39,10 @@ public class KeychainItemDecrypter
 		ArgumentNullException.ThrowIfNull(base64Data);
 
 		// The decrypted stored key, not the password itself, is the secret used for item data.
-		byte[] manPass = DecryptKey(key);
-		byte[] decData = DecryptData(manPass, base64Data);
+		byte[] decryptedKey = DecryptKey(key);
+		byte[] decData = DecryptData(decryptedKey, base64Data);
 
-		string strData = Encoding.GetString(decData);
-
-		return strData;
+		return Encoding.GetString(decData);
 	}
 
 	internal static byte[] Concat(params byte[][] args)
@@ -113,9 +111,7 @@ public class KeychainItemDecrypter
 	private static byte[] DecryptData(byte[] decryptedKey, string base64Data)
 	{
 		SaltyString saltedData = new SaltyString(base64Data);
-		byte[] decData = AesDecrypt(DeriveOpenSSL(decryptedKey, saltedData.Salt), encryptedData: saltedData.Data);
-
-		return decData;
+		return AesDecrypt(DeriveOpenSSL(decryptedKey, saltedData.Salt), encryptedData: saltedData.Data);
 	}
 
 	/// <summary>
@@ -144,12 +140,12 @@ public class KeychainItemDecrypter
 		// SHA-1 PBKDF2 over the password with the stored iteration count; 32 bytes split into a
 		// 16-byte key and 16-byte IV.
 		Rfc2898DeriveBytes deriveBytes = new Rfc2898DeriveBytes(passwordIn, encryptedKey.Salt, key.iterations, HashAlgorithmName.SHA1);
-		byte[] key2 = deriveBytes.GetBytes(32);
+		byte[] derivedBytes = deriveBytes.GetBytes(32);
 
 		return new KeyAndIv()
 		{
-			Key = key2.Take(16).ToArray(),
-			Iv = key2.Skip(16).Take(16).ToArray()
+			Key = derivedBytes.Take(16).ToArray(),
+			Iv = derivedBytes.Skip(16).Take(16).ToArray()
 		};
 	}
 

@@ -39,8 +39,7 @@ public class KeychainItemLoader
 		string path = Path.Combine(Path.Combine(Folder, $"data{Path.DirectorySeparatorChar}default"), name);
 		string json = File.ReadAllText(path);
 
-		StoredItemBody itemBody = JsonConvert.DeserializeObject<StoredItemBody>(json);
-		return itemBody;
+		return JsonConvert.DeserializeObject<StoredItemBody>(json);
 	}
 	#endregion
 }
