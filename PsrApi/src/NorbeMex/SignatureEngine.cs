@@ -13,8 +13,8 @@ namespace NorbeMex
         {
             // Sized to the highest algorithm value plus one so every algorithm can index the
             // array.
-            var numberOfEncryptionChains = Enum.GetValues(typeof(JalrotorAsymmetricEncryptionAlgorithm)).Cast<int>().Max() + 1;
-            _signatureProviders = new ISignatureProvider[numberOfEncryptionChains];
+            var numberOfAlgorithms = Enum.GetValues(typeof(JalrotorAsymmetricEncryptionAlgorithm)).Cast<int>().Max() + 1;
+            _signatureProviders = new ISignatureProvider[numberOfAlgorithms];
             UseSignatureProvider(new EccSignatureProvider());
             UseSignatureProvider(new RsaSignatureProvider());
         }

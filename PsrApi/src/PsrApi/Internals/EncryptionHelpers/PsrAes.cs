@@ -78,14 +78,14 @@ namespace PsrApi.Internals.EncryptionHelpers
         {
             if (!File.Exists(clearFileName)) return;
 
-            using (FileStream clearStream = new FileStream(cipherFileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+            using (FileStream cipherStream = new FileStream(cipherFileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
             {
-                clearStream.SetLength(offset);
-                clearStream.Seek(offset, SeekOrigin.Begin);
-                using (CryptoStream cryptoStream = new CryptoStream(clearStream, _aes.CreateEncryptor(), CryptoStreamMode.Write))
-                using (FileStream cipherStream = new FileStream(clearFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                cipherStream.SetLength(offset);
+                cipherStream.Seek(offset, SeekOrigin.Begin);
+                using (CryptoStream cryptoStream = new CryptoStream(cipherStream, _aes.CreateEncryptor(), CryptoStreamMode.Write))
+                using (FileStream clearStream = new FileStream(clearFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    cipherStream.CopyTo(cryptoStream);
+                    clearStream.CopyTo(cryptoStream);
                 }
             }
         }

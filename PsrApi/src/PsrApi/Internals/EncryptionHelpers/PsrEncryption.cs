@@ -310,8 +310,7 @@ namespace PsrApi.Internals.EncryptionHelpers
                     aesDerivedKey = pbkdf2.Key;
                 }
                 PsrAes aes = new PsrAes(aesDerivedKey, iv);
-                var tmp = aes.StreamDecrypt(cipherFileName, 36 + encryptedAesKey.Length);
-                return tmp;
+                return aes.StreamDecrypt(cipherFileName, 36 + encryptedAesKey.Length);
             }
         }
 

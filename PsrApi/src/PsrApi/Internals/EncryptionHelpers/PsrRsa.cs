@@ -258,16 +258,13 @@ namespace PsrApi.Internals.EncryptionHelpers
         /// <returns>The value prepended with zeros.</returns>
         private static byte[] PrependZeros(byte[] val)
         {
-            var necessaryPaddingByteCount = NecessaryPaddingByteCount(val);
+            var count = NecessaryPaddingByteCount(val);
             var zeroedVal = val;
-            var count = val.Length + necessaryPaddingByteCount - val.Length;
             if (count > 0)
-                for (var i = 0; i < count; i++)
-                {
-                    zeroedVal = new byte[val.Length + count];
-                    zeroedVal[0] = 0x0;
-                    Array.Copy(val, 0, zeroedVal, count, val.Length);
-                }
+            {
+                zeroedVal = new byte[val.Length + count];
+                Array.Copy(val, 0, zeroedVal, count, val.Length);
+            }
 
             return zeroedVal;
         }
